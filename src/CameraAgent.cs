@@ -1,7 +1,4 @@
-using DllCannyEdgeDetection;
 using DllFile;
-using DllImageUtil;
-using DllSplitImage;
 using Nikon;
 using System;
 using System.Drawing.Imaging;
