@@ -155,8 +155,8 @@ namespace initCamera
             {
                 old.Dispose();
             }
-            this.statusLabel.Text = "saved " + fileName + "\nonlyCapture: " + onlyCapture + "\nbeingAdjustWb: " + beingAdjustWb
-                + "\nbeingMeasureGreyBlock: " + beingMeasureGreyBlock + "\nbeingAdjustShutterSpeed: " + beingAdjustShutterSpeed;
+            this.statusLabel.Text = "saved " + fileName + ", onlyCapture: " + onlyCapture + ", beingAdjustWb: " + beingAdjustWb
+                + ", beingMeasureGreyBlock: " + beingMeasureGreyBlock + ", beingAdjustShutterSpeed: " + beingAdjustShutterSpeed;
         }
     }
 }

@@ -87,7 +87,7 @@ namespace initCamera
 
             byte[] bytes = File.ReadAllBytes(this.fileName);
             Assert.AreEqual(new byte[] { 0xFF, 0xD8 }, new byte[] { bytes[0], bytes[1] });
-            StringAssert.Contains("onlyCapture: False\nbeingAdjustWb: True\nbeingMeasureGreyBlock: False\nbeingAdjustShutterSpeed: True", this.form.statusLabel.Text);
+            StringAssert.Contains("onlyCapture: False, beingAdjustWb: True, beingMeasureGreyBlock: False, beingAdjustShutterSpeed: True", this.form.statusLabel.Text);
         }
 
         private void checkRefusedIndex(String property, eNkMAIDCapability capability, Boolean keepsOld)

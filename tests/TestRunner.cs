@@ -10,14 +10,14 @@ namespace initCamera
     /// <summary>
     /// Runs this assembly's tests in process, so that Application.StartupPath is the test's folder.
     /// </summary>
-    static class Program
+    static class TestRunner
     {
         [STAThread]
         static int Main()
         {
             TextWriter output = Console.Out;
             NUnitTestAssemblyRunner runner = new NUnitTestAssemblyRunner(new DefaultTestAssemblyBuilder());
-            runner.Load(typeof(Program).Assembly, new Dictionary<String, object> { { "NumberOfTestWorkers", 0 } });
+            runner.Load(typeof(TestRunner).Assembly, new Dictionary<String, object> { { "NumberOfTestWorkers", 0 } });
             ITestResult result = runner.Run(TestListener.NULL, TestFilter.Empty);
             printFailures(result, output);
             output.WriteLine(result.PassCount + " passed, " + result.FailCount + " failed");
