@@ -69,8 +69,8 @@ namespace initCamera
         }
 
         /// <summary>
-        /// The stored value is not passed to the device. The setter writes back the camera's
-        /// current focus mode enum as read.
+        /// Index into the camera's focus mode list. It is stored, then pushed if a camera is
+        /// attached.
         /// </summary>
         public uint FocusMode
         {
@@ -83,7 +83,8 @@ namespace initCamera
                 this.focusMode = value;
                 if (this._device != null)
                 {
-                    Object selectedObj1 = this._device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_FocusMode);
+                    NikonEnum selectedObj1 = this._device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_FocusMode);
+                    selectedObj1.Index = (int)this.focusMode;
                     this._device.Set(eNkMAIDCapability.kNkMAIDCapability_FocusMode, selectedObj1);
                 }
             }
@@ -472,6 +473,7 @@ namespace initCamera
 
                 this._device.Set(eNkMAIDCapability.kNkMAIDCapability_LiveViewStatus, (uint)1);
 
+                _device.ImageReady -= new ImageReadyDelegate(_device_ImageReady_onlyGetRawImg);
                 _device.ImageReady += new ImageReadyDelegate(_device_ImageReady_onlyGetRawImg);
 
                 Console.WriteLine("event funciton ready!!!");
@@ -597,8 +599,8 @@ namespace initCamera
                 this._device = device;
             }
 
-            // init2 runs on every added device but always acts on the kept _device. Each call adds
-            // another ImageReady subscription, and the handler runs once per subscription.
+            // init2 runs on every added device but always acts on the kept _device, which keeps
+            // one ImageReady subscription.
             this.init2();
             this.main.setComboBox();
 

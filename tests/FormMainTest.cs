@@ -70,8 +70,10 @@ namespace initCamera
             NikonDevice device = connect();
             this.form.comboBoxes[eNkMAIDCapability.kNkMAIDCapability_Aperture].SelectedIndex = 3;
             this.form.comboBoxes[eNkMAIDCapability.kNkMAIDCapability_ShutterSpeed].SelectedIndex = 20;
+            this.form.comboBoxes[eNkMAIDCapability.kNkMAIDCapability_FocusMode].SelectedIndex = 2;
             Assert.AreEqual(3, device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_Aperture).Index);
             Assert.AreEqual(20, device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_ShutterSpeed).Index);
+            Assert.AreEqual(2, device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_FocusMode).Index);
         }
 
         [Test]
@@ -120,15 +122,6 @@ namespace initCamera
             checkRefusedIndex("FocusPreferedArea", eNkMAIDCapability.kNkMAIDCapability_FocusPreferredArea, false);
             checkRefusedIndex("PictureControl", eNkMAIDCapability.kNkMAIDCapability_PictureControl, false);
             checkRefusedIndex("CompressLevel", eNkMAIDCapability.kNkMAIDCapability_CompressionLevel, false);
-        }
-
-        [Test]
-        public void choosingAFocusModeLeavesTheCameraAsItWas()
-        {
-            NikonDevice device = connect();
-            int before = device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_FocusMode).Index;
-            this.form.comboBoxes[eNkMAIDCapability.kNkMAIDCapability_FocusMode].SelectedIndex = before + 1;
-            Assert.AreEqual(before, device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_FocusMode).Index);
         }
 
         [Test]
