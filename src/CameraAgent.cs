@@ -83,9 +83,9 @@ namespace initCamera
                 this.focusMode = value;
                 if (this._device != null)
                 {
-                    NikonEnum selectedObj1 = this._device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_FocusMode);
-                    selectedObj1.Index = (int)this.focusMode;
-                    this._device.Set(eNkMAIDCapability.kNkMAIDCapability_FocusMode, selectedObj1);
+                    NikonEnum choices = this._device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_FocusMode);
+                    choices.Index = (int)this.focusMode;
+                    this._device.Set(eNkMAIDCapability.kNkMAIDCapability_FocusMode, choices);
                 }
             }
         }
@@ -107,9 +107,9 @@ namespace initCamera
                     this._wbmode = value;
                     if (this._device != null)
                     {
-                        NikonEnum enum2 = this._device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_WBMode);
-                        enum2.Index = this._wbmode;
-                        this._device.Set(eNkMAIDCapability.kNkMAIDCapability_WBMode, enum2);
+                        NikonEnum choices = this._device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_WBMode);
+                        choices.Index = this._wbmode;
+                        this._device.Set(eNkMAIDCapability.kNkMAIDCapability_WBMode, choices);
                     }
                 }
                 catch (System.Exception ex)
@@ -136,9 +136,9 @@ namespace initCamera
                     this._imageSize = value;
                     if (this._device != null)
                     {
-                        NikonEnum enum2 = this._device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_ImageSize);
-                        enum2.Index = this._imageSize;
-                        this._device.Set(eNkMAIDCapability.kNkMAIDCapability_ImageSize, enum2);
+                        NikonEnum choices = this._device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_ImageSize);
+                        choices.Index = this._imageSize;
+                        this._device.Set(eNkMAIDCapability.kNkMAIDCapability_ImageSize, choices);
                     }
                 }
                 catch (System.Exception ex)
@@ -164,9 +164,9 @@ namespace initCamera
                     this._focusPreferedArea = value;
                     if (this._device != null)
                     {
-                        NikonEnum enum2 = this._device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_FocusPreferredArea);
-                        enum2.Index = this._focusPreferedArea;
-                        this._device.Set(eNkMAIDCapability.kNkMAIDCapability_FocusPreferredArea, enum2);
+                        NikonEnum choices = this._device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_FocusPreferredArea);
+                        choices.Index = this._focusPreferedArea;
+                        this._device.Set(eNkMAIDCapability.kNkMAIDCapability_FocusPreferredArea, choices);
                     }
                 }
                 catch (System.Exception ex)
@@ -189,9 +189,9 @@ namespace initCamera
                     this._picureControl = value;
                     if (this._device != null)
                     {
-                        NikonEnum enum2 = this._device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_PictureControl);
-                        enum2.Index = this._picureControl;
-                        this._device.Set(eNkMAIDCapability.kNkMAIDCapability_PictureControl, enum2);
+                        NikonEnum choices = this._device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_PictureControl);
+                        choices.Index = this._picureControl;
+                        this._device.Set(eNkMAIDCapability.kNkMAIDCapability_PictureControl, choices);
                     }
                 }
                 catch (System.Exception ex)
@@ -217,9 +217,9 @@ namespace initCamera
                     this._compressLevel = value;
                     if (this._device != null)
                     {
-                        NikonEnum enum2 = this._device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_CompressionLevel);
-                        enum2.Index = this._compressLevel;
-                        this._device.Set(eNkMAIDCapability.kNkMAIDCapability_CompressionLevel, enum2);
+                        NikonEnum choices = this._device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_CompressionLevel);
+                        choices.Index = this._compressLevel;
+                        this._device.Set(eNkMAIDCapability.kNkMAIDCapability_CompressionLevel, choices);
                     }
                 }
                 catch (System.Exception ex)
@@ -248,9 +248,9 @@ namespace initCamera
 
                     if (this._device != null)
                     {
-                        NikonEnum enum1 = this._device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_ExposureMode);
-                        enum1.Index = value;
-                        this._device.Set(eNkMAIDCapability.kNkMAIDCapability_ExposureMode, enum1);
+                        NikonEnum choices = this._device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_ExposureMode);
+                        choices.Index = value;
+                        this._device.Set(eNkMAIDCapability.kNkMAIDCapability_ExposureMode, choices);
                     }
 
                     this._exposureAreaMode = value;
@@ -283,9 +283,9 @@ namespace initCamera
 
                     if (this._device != null)
                     {
-                        NikonEnum enum2 = this._device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_FocusAreaMode);
-                        enum2.Index = value;
-                        this._device.Set(eNkMAIDCapability.kNkMAIDCapability_FocusAreaMode, enum2);
+                        NikonEnum choices = this._device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_FocusAreaMode);
+                        choices.Index = value;
+                        this._device.Set(eNkMAIDCapability.kNkMAIDCapability_FocusAreaMode, choices);
                     }
 
                     this._focusAreaMode = value;
@@ -315,9 +315,9 @@ namespace initCamera
                 {
                     if (this._device != null)
                     {
-                        NikonEnum enum1 = this._device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_Sensitivity);
-                        enum1.Index = value;
-                        this._device.Set(eNkMAIDCapability.kNkMAIDCapability_Sensitivity, enum1);
+                        NikonEnum choices = this._device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_Sensitivity);
+                        choices.Index = value;
+                        this._device.Set(eNkMAIDCapability.kNkMAIDCapability_Sensitivity, choices);
                     }
                     this._iso = value;
                 }
@@ -349,9 +349,9 @@ namespace initCamera
 
                     if (this._device != null)
                     {
-                        NikonEnum enum1 = this._device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_Aperture);
-                        enum1.Index = value;
-                        this._device.Set(eNkMAIDCapability.kNkMAIDCapability_Aperture, enum1);
+                        NikonEnum choices = this._device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_Aperture);
+                        choices.Index = value;
+                        this._device.Set(eNkMAIDCapability.kNkMAIDCapability_Aperture, choices);
                     }
 
                     this._aperture = value;
@@ -383,10 +383,10 @@ namespace initCamera
                     this._shutterSpeed = value;
                     if (this._device != null)
                     {
-                        NikonEnum enum1 = this._device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_ShutterSpeed);
+                        NikonEnum choices = this._device.GetEnum(eNkMAIDCapability.kNkMAIDCapability_ShutterSpeed);
                         // Reads back through the getter, which returns the index just stored.
-                        enum1.Index = this.shutterSpeed;
-                        this._device.Set(eNkMAIDCapability.kNkMAIDCapability_ShutterSpeed, enum1);
+                        choices.Index = this.shutterSpeed;
+                        this._device.Set(eNkMAIDCapability.kNkMAIDCapability_ShutterSpeed, choices);
                     }
 
                 }
