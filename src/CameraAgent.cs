@@ -500,8 +500,7 @@ namespace initCamera
         {
             // Assumes a four-character extension including the dot, e.g. "a.jpg" becomes
             // "a_nail.jpg". A name shorter than four characters throws.
-            String str2 = fileName.Substring(0, fileName.Length - 4) + "_nail.jpg";
-            return str2;
+            return fileName.Substring(0, fileName.Length - 4) + "_nail.jpg";
         }
 
 
