@@ -1,7 +1,6 @@
 using DllFile;
 using Nikon;
 using System;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Windows.Forms;
 
